@@ -45,8 +45,8 @@ namespace UnityEngine
         public static GameObject Find(string name)
         {
             string[] path = name.Split(new[] { '/' }, 2);
-            GameObject root = roots.Find(go => go.name == path[0]);
-            Transform found = root && path.Length > 1 ? root.transform.Find(path[1]) : root ? root.transform : null;
+            GameObject root = roots.Find(go => go.name == path[0]); if (!root) return null;
+            Transform found = path.Length > 1 ? root.transform.Find(path[1]) : root.transform;
             return found && found.gameObject.activeInHierarchy ? found.gameObject : null;
         }
         internal override void Release()
